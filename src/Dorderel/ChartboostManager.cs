@@ -1,0 +1,132 @@
+using System;
+using ChartboostSDK;
+using UnityEngine;
+
+namespace Dorderel
+{
+    /// <summary>
+    /// Registers itself in Awake with the AdvertisementManager on the same GameObject.
+    /// </summary>
+    [RequireComponent(typeof(AdvertisementManager))]
+    public class ChartboostManager : MonoBehaviour, IAdManager
+    {
+        public int order = 0;
+        public int Order => order;
+        
+        public GameObject chartboostPrefab;
+        public CBSettings settings;
+            
+        InterstitialCallback interstitialCallback;
+        RewardedAdCallback rewardedAdCallback;
+        
+        private void Awake()
+        {
+            if (enabled)
+            {
+                gameObject.GetComponent<AdvertisementManager>().RegisterAdManager(this);
+            }
+            
+            // The Chartboost prefab is created only when no object named "Chartboost" exists yet,
+            // so a second manager does not add a second SDK object.
+            GameObject chartboostMonoBehaviour = GameObject.Find("Chartboost");
+            if (chartboostMonoBehaviour == null)
+            {
+                GameObject newChartboostGO = Instantiate(chartboostPrefab, transform);
+            }
+        }
+        
+        // Start is called before the first frame update
+        void Start()
+        {
+            Chartboost.setAutoCacheAds(true);
+            // Consent is always set to no behavioral data use.
+            Chartboost.setPIDataUseConsent(CBPIDataUseConsent.NoBehavioral);
+            Debug.Log("Is Initialized: " + Chartboost.isInitialized());
+        }
+        
+        private void OnEnable()
+        {
+            SetupDelegates();
+        }
+
+        void SetupDelegates()
+        {
+            // Handlers are added on every enable and never removed, so enabling repeatedly adds
+            // duplicate handlers.
+            Chartboost.didInitialize += this.didInitialize;
+            Chartboost.didFailToLoadRewardedVideo += this.didFailToLoadRewardedVideo;
+            Chartboost.didCompleteRewardedVideo += this.didCompleteRewardedVideo;
+        }
+
+        private void didInitialize(bool isInitialized)
+        {
+            Debug.Log("Chartboost initialized = " + isInitialized);
+        }
+
+        private void didFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
+        {
+            Debug.Log("Chartboost fail to load RW " + error);
+        }
+
+        private void didCompleteRewardedVideo(CBLocation location, int reward)
+        {
+            if (rewardedAdCallback != null)
+            {
+                // Only completed videos report back; no callback is made for failed loads.
+                rewardedAdCallback(AdResult.Finished, "virtual_currency", reward);
+            }
+        }
+
+        public bool isInterstitialReady()
+        {
+            try
+            {
+                if (Chartboost.hasInterstitial(CBLocation.Default))
+                {
+                    return true;
+                }
+                else
+                {
+                    // On a miss it starts caching and checks again immediately; the ad usually
+                    // becomes ready only on a later call.
+                    Chartboost.cacheInterstitial(CBLocation.Default);
+                    return Chartboost.hasInterstitial(CBLocation.Default);
+                }
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
+                return false;
+            }
+        }
+
+        public bool IsRewardedVideoReady()
+        {
+            // Always claims readiness, so once this provider is reached in the search the rewarded
+            // path stops there; the ordered search never goes on to later providers or the
+            // fallback.
+            return true;
+        }
+
+        public void ShowConsentWindow()
+        {
+        }
+
+        public void ShowInterstitial(InterstitialCallback resultCallback)
+        {
+            interstitialCallback = resultCallback;
+            Debug.Log("Chartboost::ShowInterstitial");
+            Chartboost.showInterstitial(CBLocation.Default);
+        }
+
+        public void ShowMediationTest()
+        {
+        }
+
+        public void ShowRewardedVideo(RewardedAdCallback resultCallback)
+        {
+            rewardedAdCallback = resultCallback;
+            Chartboost.showRewardedVideo(CBLocation.Default);
+        }
+    }
+}

@@ -57,6 +57,8 @@ namespace Dorderel
 
         private bool isDebugBuild;
 
+        private bool isIOS => Application.platform == RuntimePlatform.IPhonePlayer;
+
         private void Awake()
         {
             // Only an enabled component joins mediation, so a provider turned off in the inspector
@@ -134,8 +136,7 @@ namespace Dorderel
             isDebugBuild = Debug.isDebugBuild;
             print("DebugBuild = " + isDebugBuild);
             
-            // Only the Android IDs are read; the iOS fields are not used anywhere in this class.
-            string appID = androidAppID;
+            string appID = isIOS ? iosAppID : androidAppID;
             
             // Initialize the Google Mobile Ads SDK.
             MobileAds.SetiOSAppPauseOnBackground(true);
@@ -183,7 +184,7 @@ namespace Dorderel
             string adUnitId =
                 isDebugBuild
                     ? "ca-app-pub-3940256099942544/1033173712"
-                    : this.androidInterstitialUnitID;
+                    : isIOS ? this.iosInterstitialUnitID : this.androidInterstitialUnitID;
 
             // Clean up interstitial before using it
             if (interstitial != null)
@@ -226,7 +227,7 @@ namespace Dorderel
             string adUnitId =
                 isDebugBuild
                     ? "ca-app-pub-3940256099942544/5224354917"
-                    : this.androidRewardedAdUnitID;
+                    : isIOS ? this.iosRewardedAdUnitID : this.androidRewardedAdUnitID;
 
             this.rewardBasedVideo.LoadAd(CreateAdRequest(), adUnitId);
         }
@@ -257,9 +258,9 @@ namespace Dorderel
             
             if (interstitialCallback != null)
             {
-                // A pending show request learns of the failure here; the callback stays stored and
-                // fires again on every later failure or close.
+                // A pending show request learns of the failure here, once.
                 interstitialCallback(AdResult.Failed);
+                interstitialCallback = null;
             }
             
             // Retries are scheduled by coroutine, so they stop if this component is disabled or
@@ -278,6 +279,7 @@ namespace Dorderel
             {
                 print("TrackInterstitial: Calling Interstitial Callback");
                 interstitialCallback(AdResult.Finished);
+                interstitialCallback = null;
             }
             
             MonoBehaviour.print("HandleAdClosed event received");
@@ -311,8 +313,8 @@ namespace Dorderel
             
             if (rewardedAdCallback != null)
             {
-                // The same stored callback may be invoked again on every retry failure.
                 rewardedAdCallback(AdResult.Failed, "virtual_currency", 1);
+                rewardedAdCallback = null;
             }
             
             StartCoroutine(RequestRewardedDelayed());
@@ -348,6 +350,7 @@ namespace Dorderel
             {
                 // Finished is reported with the type and amount the network supplied.
                 rewardedAdCallback(AdResult.Finished, type, amount);
+                rewardedAdCallback = null;
             }
         }
 

@@ -81,6 +81,8 @@ namespace Dorderel
         /// before the polling loop delivers it.
         /// </summary>
         AdResult callbackAdResult;
+        string callbackRewardType;
+        double callbackRewardAmount;
 
         //fallback
         IAdManager fallbackManager;
@@ -128,9 +130,7 @@ namespace Dorderel
                 
                 if (rewardedAdCallback != null)
                 {
-                    // The caller always receives type "virtual_currency" and amount 1, whatever
-                    // the provider reported.
-                    rewardedAdCallback(callbackAdResult, "virtual_currency", 1);
+                    rewardedAdCallback(callbackAdResult, callbackRewardType, callbackRewardAmount);
                     rewardedAdCallback = null;
                 }
 
@@ -185,16 +185,15 @@ namespace Dorderel
 
         public void RegisterAdManager(IAdManager adManager)
         {
-            // Providers are inserted in registration order, so the final list order depends on
-            // Awake order as well as Order: with Orders 1 then 0, the first becomes index 0 after
-            // clamping, then the second is inserted at 0 ahead of it.
-            int orderInList = adManager.Order;
+            // Each provider goes after every provider whose Order is not greater, so the list is
+            // sorted by Order whatever the Awake order.
+            int orderInList = 0;
 
-            if (orderInList > _adManagers.Count)
-                orderInList = _adManagers.Count;
+            while (orderInList < _adManagers.Count && _adManagers[orderInList].Order <= adManager.Order)
+                orderInList++;
 
             // Only one fallback is kept; a later negative-order provider replaces an earlier one.
-            if (orderInList < 0)
+            if (adManager.Order < 0)
             {
                 fallbackManager = adManager;
             }
@@ -322,9 +321,9 @@ namespace Dorderel
                     break;
 
                 case MediationType.Sequential:
-                    // Unlike the rewarded path this index is not wrapped here; the search loop
-                    // wraps it to 0 when it runs past the list.
                     _instance.nextIndexForInterstitial++;
+                    if (_instance.nextIndexForInterstitial >= _instance._adManagers.Count)
+                        _instance.nextIndexForInterstitial = 0;
                     break;
 
                 case MediationType.Random:
@@ -374,14 +373,17 @@ namespace Dorderel
                 return false;
             }
 
-            // Posts the rewarded analytics event for every result, failed or skipped included.
+            // Posts the rewarded analytics event only when the video finishes.
             RewardedAdCallback resultCallback = delegate(AdResult result, string type, double amount)
             {
-                MessageManager.main.PostNotification("AnalyticsManager.TrackRewardedVideo");
+                if(result == AdResult.Finished)
+                    MessageManager.main.PostNotification("AnalyticsManager.TrackRewardedVideo");
                 
                 MessageManager.main.PostNotification(UnpauseMusicMessageID);
                 
                 _instance.callbackAdResult = result;
+                _instance.callbackRewardType = type;
+                _instance.callbackRewardAmount = amount;
                 _instance.rewardedAdCallback = callback;
             };
 

@@ -92,6 +92,7 @@ namespace Dorderel
         private MessageObserver shareObserver;
         private MessageObserver inviteObserver;
         private MessageObserver rateObserver;
+        private MessageObserver showRatePopupObserver;
         private MessageObserver levelProgressionObserver;
         private MessageObserver movesAddedObserver;
         private MessageObserver coinsAddedObserver;
@@ -231,6 +232,21 @@ namespace Dorderel
                 TrackRate(origin);
             });
             MessageManager.main.AddObserver(TrackRateMessageID, rateObserver);
+
+            showRatePopupObserver = new MessageObserver((Message message) =>
+            {
+                if (message.ID != TrackShowRatePopupMessageID) { return; }
+
+                string origin = "Rate";
+
+                if ((message.data != null) && message.data.ContainsKey("origin"))
+                {
+                    origin = message.data["origin"] as string;
+                }
+
+                TrackShowRatePopup(origin);
+            });
+            MessageManager.main.AddObserver(TrackShowRatePopupMessageID, showRatePopupObserver);
 
             levelProgressionObserver = new MessageObserver((Message message) =>
             {
@@ -383,6 +399,7 @@ namespace Dorderel
             MessageManager.main.RemoveObserver(TrackShareMessageID, shareObserver);
             MessageManager.main.RemoveObserver(TrackInviteMessageID, inviteObserver);
             MessageManager.main.RemoveObserver(TrackRateMessageID, rateObserver);
+            MessageManager.main.RemoveObserver(TrackShowRatePopupMessageID, showRatePopupObserver);
             MessageManager.main.RemoveObserver(TrackLevelProgressionMessageID, levelProgressionObserver);
             MessageManager.main.RemoveObserver(TrackMovesAddedMessageID, movesAddedObserver);
             MessageManager.main.RemoveObserver(TrackObtainedCoinsMessageID, coinsAddedObserver);

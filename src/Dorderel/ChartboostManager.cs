@@ -49,11 +49,19 @@ namespace Dorderel
             SetupDelegates();
         }
 
+        private void OnDisable()
+        {
+            Chartboost.didInitialize -= this.didInitialize;
+            Chartboost.didCloseInterstitial -= this.didCloseInterstitial;
+            Chartboost.didFailToLoadRewardedVideo -= this.didFailToLoadRewardedVideo;
+            Chartboost.didCompleteRewardedVideo -= this.didCompleteRewardedVideo;
+        }
+
         void SetupDelegates()
         {
-            // Handlers are added on every enable and never removed, so enabling repeatedly adds
-            // duplicate handlers.
+            // Added on every enable and removed on every disable.
             Chartboost.didInitialize += this.didInitialize;
+            Chartboost.didCloseInterstitial += this.didCloseInterstitial;
             Chartboost.didFailToLoadRewardedVideo += this.didFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo += this.didCompleteRewardedVideo;
         }
@@ -61,6 +69,15 @@ namespace Dorderel
         private void didInitialize(bool isInitialized)
         {
             Debug.Log("Chartboost initialized = " + isInitialized);
+        }
+
+        private void didCloseInterstitial(CBLocation location)
+        {
+            if (interstitialCallback != null)
+            {
+                interstitialCallback(AdResult.Finished);
+                interstitialCallback = null;
+            }
         }
 
         private void didFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
@@ -102,10 +119,7 @@ namespace Dorderel
 
         public bool IsRewardedVideoReady()
         {
-            // Always claims readiness, so once this provider is reached in the search the rewarded
-            // path stops there; the ordered search never goes on to later providers or the
-            // fallback.
-            return true;
+            return Chartboost.hasRewardedVideo(CBLocation.Default);
         }
 
         public void ShowConsentWindow()

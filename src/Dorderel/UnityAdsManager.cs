@@ -10,9 +10,6 @@ namespace Dorderel
     [HelpURL("https://unityads.unity3d.com/help/monetization/integration-guide-unity")]
     public class UnityAdsManager : MonoBehaviour, IAdManager
     {
-        /// <summary>
-        /// appleGameId is not used here; Start initializes with the Google ID on every platform.
-        /// </summary>
         public string appleGameId;
         public string googleGameId;
 
@@ -40,7 +37,7 @@ namespace Dorderel
         // Start is called before the first frame update
         void Start()
         {
-            Monetization.Initialize(googleGameId, Debug.isDebugBuild);
+            Monetization.Initialize(Application.platform == RuntimePlatform.IPhonePlayer ? appleGameId : googleGameId, Debug.isDebugBuild);
         }
 
         public bool IsRewardedVideoReady()

@@ -1,5 +1,6 @@
-// Stand-in for the Google Mobile Ads (AdMob) SDK: LoadAd loads, or fails with no fill when the ad
-// unit id is empty; Show opens the ad and closes it on the next frame, leaving it unloaded.
+// Stand-in for the Google Mobile Ads (AdMob) SDK: LoadAd loads on the next frame, or fails with no
+// fill when the ad unit id is empty; Show opens the ad and closes it on the next frame, leaving it
+// unloaded.
 using System;
 using UnityEngine;
 
@@ -55,9 +56,12 @@ namespace GoogleMobileAds.Api
 
         protected void Load()
         {
-            loaded = !string.IsNullOrEmpty(adUnitId);
-            if (loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
-            else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+            PlayerLoop.Later(() =>
+            {
+                loaded = !string.IsNullOrEmpty(adUnitId);
+                if (loaded) OnAdLoaded?.Invoke(this, EventArgs.Empty);
+                else OnAdFailedToLoad?.Invoke(this, new AdFailedToLoadEventArgs { Message = "No fill" });
+            });
         }
 
         protected bool Open(string kind)

@@ -137,7 +137,15 @@ public static class Program
         string line;
         while ((line = Console.ReadLine()) != null)
         {
-            if (line.Trim().Length > 0) Execute(scene, line.Trim());
+            // Like the player, an exception is logged and the game goes on.
+            try
+            {
+                if (line.Trim().Length > 0) Execute(scene, line.Trim());
+            }
+            catch (Exception exception)
+            {
+                Debug.LogException(exception);
+            }
         }
 
         Application.Quit();

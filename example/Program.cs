@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 public class Scene
 {
-    public readonly List<GameObject> roots = new List<GameObject>();
+    readonly List<GameObject> roots = new List<GameObject>();
     public readonly AdvertisementManager ads;
     public readonly AdMobManager adMob;
     public readonly UnityAdsManager unityAds;

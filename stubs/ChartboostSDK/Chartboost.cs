@@ -22,15 +22,12 @@ namespace ChartboostSDK
 
     public enum CBImpressionError
     {
-        Internal,
         NoAdFound
     }
 
     public enum CBPIDataUseConsent
     {
-        Unknown = -1,
-        NoBehavioral = 0,
-        YesBehavioral = 1
+        NoBehavioral
     }
 
     public class CBSettings { }

@@ -100,14 +100,9 @@ namespace UnityEngine
 
     public enum RuntimePlatform
     {
-        OSXEditor,
-        OSXPlayer,
-        WindowsPlayer,
-        WindowsEditor,
         IPhonePlayer,
         Android,
-        LinuxPlayer,
-        LinuxEditor
+        LinuxPlayer
     }
 
     public static class Application

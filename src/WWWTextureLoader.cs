@@ -6,14 +6,17 @@ public class WWWTextureLoader : MonoBehaviour {
 	public event System.Action<Texture2D> OnLoad;
 
 	string _url;
+	bool _hostedByCreate;
 
 	/// <summary>
-	/// Each call makes a new GameObject to host the loader.
+	/// Each call makes a new GameObject to host the loader; it is destroyed once the load is handed on.
 	/// </summary>
 	public static WWWTextureLoader Create()
 	{
 		GameObject go = new GameObject("WWWTextureLoader");
-		return go.AddComponent<WWWTextureLoader>();
+		WWWTextureLoader loader = go.AddComponent<WWWTextureLoader>();
+		loader._hostedByCreate = true;
+		return loader;
 	}
 
 	public void LoadTexture(string url)
@@ -33,6 +36,10 @@ public class WWWTextureLoader : MonoBehaviour {
 			OnLoad(www.texture);
 		} else {
 			OnLoad(null);
+		}
+		www.Dispose();
+		if(_hostedByCreate) {
+			Destroy(gameObject);
 		}
 	}
 }

@@ -29,6 +29,7 @@ public class KitTests : SceneTest
 
         Assert.Contains("Texture: 3x2", Type("texture file://" + path));
         Assert.Contains("Texture: null", Type("texture file://" + path + ".missing"));
+        Assert.Null(GameObject.Find("WWWTextureLoader"));
     }
 
     [Theory]

@@ -174,6 +174,26 @@ public class MediationTests : SceneTest
     }
 
     [Fact]
+    public void AdMobAndChartboostAnswerARewardedVideoThatCannotFinish()
+    {
+        List<AdResult> results = new List<AdResult>();
+        RewardedAdCallback record = (result, type, amount) => results.Add(result);
+
+        Start(scene => Scene.Set(scene.ads, "enableRewardedVideo", false));
+        scene.adMob.ShowRewardedVideo(record);
+
+        Start();
+        scene.adMob.ShowRewardedVideo(record);
+        // The user closes the video before the reward.
+        scene.adMob.HandleRewardBasedVideoClosed(null, EventArgs.Empty);
+        Chartboost.setAutoCacheAds(false);
+        scene.chartboost.ShowRewardedVideo(record);
+        Type("wait 0.1");
+
+        Assert.Equal(new[] { AdResult.Failed, AdResult.Skipped, AdResult.Failed }, results);
+    }
+
+    [Fact]
     public void IPhonePlayerUsesTheIOSIds()
     {
         Application.platform = RuntimePlatform.IPhonePlayer;

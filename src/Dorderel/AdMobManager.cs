@@ -87,12 +87,12 @@ namespace Dorderel
         }
 
         /// <summary>
-        /// rewardBasedVideo stays null when rewarded video is disabled, so this call throws in that
-        /// case rather than returning false.
+        /// rewardBasedVideo stays null before Start and when rewarded video is disabled, and then
+        /// this reports "not ready".
         /// </summary>
         public bool IsRewardedVideoReady()
         {
-            return rewardBasedVideo.IsLoaded();
+            return rewardBasedVideo != null && rewardBasedVideo.IsLoaded();
         }
 
         public void ShowInterstitial(InterstitialCallback resultCallback)
@@ -332,6 +332,13 @@ namespace Dorderel
 
         public void HandleRewardBasedVideoClosed(object sender, EventArgs args)
         {
+            if (rewardedAdCallback != null)
+            {
+                // Closed before the reward was earned.
+                rewardedAdCallback(AdResult.Skipped, "virtual_currency", 1);
+                rewardedAdCallback = null;
+            }
+            
             // Request new ad
             RequestRewardBasedVideo();
             

@@ -77,10 +77,11 @@ namespace Dorderel
         RewardedAdCallback rewardedAdCallback;
         InterstitialCallback interstitialCallback;
         /// <summary>
-        /// Shared by both ad kinds, so a result stored for one kind can be overwritten by the other
-        /// before the polling loop delivers it.
+        /// The rewarded result and, apart, the interstitial one, each kept until the polling loop
+        /// delivers it.
         /// </summary>
         AdResult callbackAdResult;
+        AdResult callbackInterstitialResult;
         string callbackRewardType;
         double callbackRewardAmount;
 
@@ -136,7 +137,7 @@ namespace Dorderel
 
                 if (interstitialCallback != null)
                 {
-                    interstitialCallback(callbackAdResult);
+                    interstitialCallback(callbackInterstitialResult);
                     interstitialCallback = null;
                 }
             }
@@ -271,7 +272,7 @@ namespace Dorderel
                 
                 MessageManager.main.PostNotification(UnpauseMusicMessageID);
                 
-                _instance.callbackAdResult = result;
+                _instance.callbackInterstitialResult = result;
                 _instance.interstitialCallback = callback;
             };
 

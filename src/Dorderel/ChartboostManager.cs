@@ -55,6 +55,7 @@ namespace Dorderel
             Chartboost.didCloseInterstitial -= this.didCloseInterstitial;
             Chartboost.didFailToLoadRewardedVideo -= this.didFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo -= this.didCompleteRewardedVideo;
+            Chartboost.didCloseRewardedVideo -= this.didCloseRewardedVideo;
         }
 
         void SetupDelegates()
@@ -64,6 +65,7 @@ namespace Dorderel
             Chartboost.didCloseInterstitial += this.didCloseInterstitial;
             Chartboost.didFailToLoadRewardedVideo += this.didFailToLoadRewardedVideo;
             Chartboost.didCompleteRewardedVideo += this.didCompleteRewardedVideo;
+            Chartboost.didCloseRewardedVideo += this.didCloseRewardedVideo;
         }
 
         private void didInitialize(bool isInitialized)
@@ -83,14 +85,30 @@ namespace Dorderel
         private void didFailToLoadRewardedVideo(CBLocation location, CBImpressionError error)
         {
             Debug.Log("Chartboost fail to load RW " + error);
+            
+            if (rewardedAdCallback != null)
+            {
+                rewardedAdCallback(AdResult.Failed, "virtual_currency", 1);
+                rewardedAdCallback = null;
+            }
         }
 
         private void didCompleteRewardedVideo(CBLocation location, int reward)
         {
             if (rewardedAdCallback != null)
             {
-                // Only completed videos report back; no callback is made for failed loads.
                 rewardedAdCallback(AdResult.Finished, "virtual_currency", reward);
+                rewardedAdCallback = null;
+            }
+        }
+
+        private void didCloseRewardedVideo(CBLocation location)
+        {
+            if (rewardedAdCallback != null)
+            {
+                // Closed before the video was completed.
+                rewardedAdCallback(AdResult.Skipped, "virtual_currency", 1);
+                rewardedAdCallback = null;
             }
         }
 

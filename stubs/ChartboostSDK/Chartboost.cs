@@ -45,6 +45,7 @@ namespace ChartboostSDK
         public static event Action<CBLocation> didCloseInterstitial;
         public static event Action<CBLocation, CBImpressionError> didFailToLoadRewardedVideo;
         public static event Action<CBLocation, int> didCompleteRewardedVideo;
+        public static event Action<CBLocation> didCloseRewardedVideo;
 
         void Awake()
         {
@@ -80,7 +81,11 @@ namespace ChartboostSDK
                 return;
             }
             Console.WriteLine("Chartboost: showing rewarded video at " + location);
-            PlayerLoop.Later(() => didCompleteRewardedVideo?.Invoke(location, 5));
+            PlayerLoop.Later(() =>
+            {
+                didCompleteRewardedVideo?.Invoke(location, 5);
+                didCloseRewardedVideo?.Invoke(location);
+            });
         }
     }
 }

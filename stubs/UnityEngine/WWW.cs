@@ -10,11 +10,11 @@ namespace UnityEngine
     /// <summary>
     /// The download is done when the constructor returns; error is null on success.
     /// </summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient();
 
-        readonly byte[] bytes;
+        byte[] bytes;
 
         public string error { get; }
 
@@ -33,6 +33,8 @@ namespace UnityEngine
 
         public Texture2D texture => bytes == null || bytes.Length < 24 ? null
             : new Texture2D(BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(16)), BinaryPrimitives.ReadInt32BigEndian(bytes.AsSpan(20)));
+
+        public void Dispose() => bytes = null;
     }
 
     public class Texture2D : Object

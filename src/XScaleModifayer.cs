@@ -23,7 +23,7 @@ public class XScaleModifayer : MonoBehaviour {
 		Rect r = PreviewScreenUtil.getObjectBounds (gameObject);
 
 		// Target width as a percentage of the screen: 1080 pixels with XMaxSize 10 gives 108.
-		float scalableSize = (float)(Screen.width) / 100f * XMaxSize;
+		float scalableSize = Screen.width / 100f * XMaxSize;
 
 		if(r.width < scalableSize)
 		{

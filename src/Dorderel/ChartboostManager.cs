@@ -31,7 +31,7 @@ namespace Dorderel
             GameObject chartboostMonoBehaviour = GameObject.Find("Chartboost");
             if (chartboostMonoBehaviour == null)
             {
-                GameObject newChartboostGO = Instantiate(chartboostPrefab, transform);
+                Instantiate(chartboostPrefab, transform);
             }
         }
         

@@ -28,8 +28,8 @@ namespace Dorderel
             
             // The Chartboost prefab is created only when no object named "Chartboost" exists yet,
             // so a second manager does not add a second SDK object.
-            GameObject chartboostMonoBehaviour = GameObject.Find("Chartboost");
-            if (chartboostMonoBehaviour == null)
+            GameObject chartboostObject = GameObject.Find("Chartboost");
+            if (chartboostObject == null)
             {
                 Instantiate(chartboostPrefab, transform);
             }
